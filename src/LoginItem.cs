@@ -18,10 +18,10 @@ public static class LoginItem
     private const string ValueName = "BackupUSB";
 
     /// <summary>
-    /// ProcessPath gives the running .exe. The entry assembly location is only a fallback for when
-    /// it is unavailable.
+    /// The process's main module gives the running .exe. The entry assembly location is only a
+    /// fallback for when it is unavailable.
     /// </summary>
-    private static string? ExecutablePath => Environment.ProcessPath
+    private static string? ExecutablePath => System.Diagnostics.Process.GetCurrentProcess().MainModule?.FileName
         ?? Assembly.GetEntryAssembly()?.Location;
 
     public static bool IsEnabled

@@ -296,7 +296,7 @@ public sealed class SettingsForm : Form
 
         _log.Render(s.Log);
         RefreshUpdateStatus();
-        RefreshLicenseStatus();
+        RefreshLicenseStatus(_licenseStatus);
 
         // Wysokość zależy od widoczności komunikatu błędu — dopasuj okno po jego ustawieniu.
         if (IsHandleCreated && Visible)
@@ -350,14 +350,14 @@ public sealed class SettingsForm : Form
 
         // Height never drops below 420, even on a screen shorter than that; with a working area of
         // 900 and ideal 700 the result is 700, with ideal 900 it is 820.
-        ClientSize = new Size(ClientSize.Width, Math.Clamp(ideal, 420, Math.Max(420, maxH)));
+        ClientSize = new Size(ClientSize.Width, Math.Min(Math.Max(ideal, 420), Math.Max(420, maxH)));
     }
 
-    private void RefreshLicenseStatus()
+    internal static void RefreshLicenseStatus(Label label)
     {
         // Any kind not listed, including Locked, falls to the red locked banner.
         var status = Licensing.LicenseService.Info.Status;
-        (_licenseStatus.Text, _licenseStatus.ForeColor) = status.Kind switch
+        (label.Text, label.ForeColor) = status.Kind switch
         {
             Licensing.LicenseStatusKind.Checking =>
                 (Loc.T("set.updateChecking"), Color.Gray),

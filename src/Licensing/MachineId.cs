@@ -1,6 +1,5 @@
 using System;
 using System.Management;
-using System.Runtime.Versioning;
 using System.Security.Cryptography;
 using System.Text;
 
@@ -13,7 +12,6 @@ namespace BackupUSB.Licensing;
 ///   BaseString        = Boring( InverseByBase(SystemInformation, 10) )
 ///   ExpectedPassword  = MakePassword(BaseString, "421")
 /// </summary>
-[SupportedOSPlatform("windows")]
 public static class MachineId
 {
     /// <summary>Product name embedded in the fingerprint - keep it exactly "BACKUPUSB" so the password matches.</summary>
@@ -66,7 +64,8 @@ public static class MachineId
         // The order Bios + BaseBoard + Cpu, and ASCII (non-ASCII characters become '?'), both feed
         // the hash. Changing either changes ExpectedPassword, and issued licenses stop matching.
         var rawInfo = BiosId() + BaseBoardId() + CpuId();
-        var bytes = MD5.HashData(Encoding.ASCII.GetBytes(rawInfo));
+        using var md5 = MD5.Create();
+        var bytes = md5.ComputeHash(Encoding.ASCII.GetBytes(rawInfo));
         _fingerprint = GetHexString(bytes);
         return _fingerprint!;
     }

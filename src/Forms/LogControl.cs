@@ -28,6 +28,9 @@ public sealed class LogControl : UserControl
             DetectUrls = false,
         };
         Controls.Add(_box);
+        // Under Mono, text added before the box has a window is laid out at no width, and showing
+        // the box then throws; creating the window first avoids that.
+        _ = _box.Handle;
     }
 
     public void Render(IReadOnlyList<LogEntry> log)

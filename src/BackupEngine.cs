@@ -84,7 +84,8 @@ public static class BackupEngine
         {
             var from = new FileInfo(src);
             var to = new FileInfo(dst);
-            if (to.Exists && to.Length == from.Length && to.LastWriteTimeUtc == from.LastWriteTimeUtc)
+            // Times within 2 s count as equal: FAT keeps 2 s steps, and some file systems drop the finest digits.
+            if (to.Exists && to.Length == from.Length && Math.Abs((to.LastWriteTimeUtc - from.LastWriteTimeUtc).TotalSeconds) < 2)
             {
                 result.Unchanged++;
                 return;

@@ -29,7 +29,7 @@ public sealed class LicenseForm : Form
     {
         Icon = AppIcons.Idle;
         StartPosition = FormStartPosition.CenterScreen;
-        ClientSize = new Size(480, 600);
+        ClientSize = new Size(480, 520);
         FormBorderStyle = FormBorderStyle.FixedDialog;
         MaximizeBox = false;
         MinimizeBox = false;

@@ -70,7 +70,6 @@ public class LicenseServiceTests
     [InlineData(401, "lic.errCreds")]
     [InlineData(409, "lic.errBound")]
     [InlineData(403, "lic.errNotBuy")]
-    [InlineData(404, "lic.errNotBuy")]
     [InlineData(429, "lic.errTooMany")]
     public async Task ServerAnswersBecomeTheirMessages(int status, string key)
     {

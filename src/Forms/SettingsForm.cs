@@ -74,6 +74,8 @@ public sealed class SettingsForm : Form
         Controls.Add(_tabs);
         _tabs.TabPages.Add(_generalTab);
         _tabs.TabPages.Add(_logTab);
+        // The height is not fitted while the Log tab shows (see RefreshUi), so it is fitted again on return.
+        _tabs.SelectedIndexChanged += (_, _) => { if (_tabs.SelectedTab == _generalTab) { FitHeightToContent(); SyncScrollArea(_general!); } };
 
         // --- Zawartość zakładki „Ustawienia”: przewijany panel pionowy ---
         // AutoScroll + AutoScrollMargin daje natywny pasek przewijania i zapas na dole.
@@ -299,7 +301,8 @@ public sealed class SettingsForm : Form
         RefreshLicenseStatus(_licenseStatus);
 
         // Wysokość zależy od widoczności komunikatu błędu — dopasuj okno po jego ustawieniu.
-        if (IsHandleCreated && Visible)
+        // On the hidden General tab every control reports invisible, so only fit while it shows.
+        if (IsHandleCreated && Visible && _tabs.SelectedTab == _generalTab)
         {
             FitHeightToContent();
             SyncScrollArea(_general!);

@@ -15,6 +15,7 @@ public sealed class LogControl : UserControl
     /// thread and never run interleaved with another render.
     /// </summary>
     private readonly RichTextBox _box;
+    private readonly Font _bold;
 
     public LogControl()
     {
@@ -27,6 +28,7 @@ public sealed class LogControl : UserControl
             Font = new Font("Segoe UI", 9f),
             DetectUrls = false,
         };
+        _bold = new Font(_box.Font, FontStyle.Bold);
         Controls.Add(_box);
         // Under Mono, text added before the box has a window is laid out at no width, and showing
         // the box then throws; creating the window first avoids that.
@@ -96,14 +98,19 @@ public sealed class LogControl : UserControl
         _box.SelectionStart = _box.TextLength;
         _box.SelectionLength = 0;
         _box.SelectionColor = color;
-        // A new Font is made per append because SelectionFont takes the style from the box's base
-        // font.
-        _box.SelectionFont = new Font(_box.Font, bold ? FontStyle.Bold : FontStyle.Regular);
+        // Every append shares the box's base font or the one bold font made from it.
+        _box.SelectionFont = bold ? _bold : _box.Font;
         _box.AppendText(text);
     }
 
     private void AppendLine(string text, Color color, bool bold)
     {
         Append(text + "\n", color, bold);
+    }
+
+    protected override void Dispose(bool disposing)
+    {
+        base.Dispose(disposing);
+        if (disposing) _bold.Dispose();
     }
 }

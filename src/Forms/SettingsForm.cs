@@ -258,7 +258,7 @@ public sealed class SettingsForm : Form
         _notify.Text = Loc.T("set.notify");
         _languageLabel.Text = Loc.T("set.language") + ":";
         _language.SelectedIndex = Loc.Lang == AppLang.En ? 1 : 0;
-        _footer.Text = Loc.T("set.footer", ".backupusb.json");
+        _footer.Text = Loc.T("set.footer", DriveConfig.FileName);
         _licenseHeading.Text = Loc.T("lic.section");
         _openLicense.Text = Loc.T("lic.open");
         _updatesHeading.Text = Loc.T("set.updates");

@@ -1,6 +1,4 @@
 using System.Drawing;
-using BackupUSB.Forms;
-using BackupUSB;
 
 namespace BackupUSB.Forms;
 

@@ -1,7 +1,5 @@
 using System.Diagnostics;
 using System.Drawing;
-using BackupUSB.Forms;
-using BackupUSB;
 
 namespace BackupUSB.Forms;
 

@@ -50,10 +50,9 @@ public static class LoginItem
 
         if (enabled)
         {
-            var path = ExecutablePath;
             // Quoted so that a path containing spaces launches as one command. Enabling again
             // overwrites the value with the current path.
-            key.SetValue(ValueName, $"\"{path}\"");
+            key.SetValue(ValueName, $"\"{ExecutablePath}\"");
         }
         else if (key.GetValue(ValueName) != null)
         {

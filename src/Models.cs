@@ -55,7 +55,6 @@ public sealed class SourceItem
 
     public SourceItem(string relativePath)
     {
-        Id = Guid.NewGuid().ToString();
         RelativePath = relativePath;
     }
 

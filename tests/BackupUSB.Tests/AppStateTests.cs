@@ -3,7 +3,7 @@ using Xunit;
 
 namespace BackupUSB.Tests;
 
-/// <summary>The drive jobs as the tray menu and ConfigForm run them through AppState.</summary>
+/// <summary>What the tray menu and ConfigForm do with a drive, run through AppState.</summary>
 public class AppStateTests
 {
     public AppStateTests() => Settings.Set("trialStart", null);

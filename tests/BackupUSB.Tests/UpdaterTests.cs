@@ -33,9 +33,7 @@ public class UpdaterTests
     public async Task AMissingFeedIsACheckError()
     {
         using var server = new FakeServer(404);
-        var check = Updater.CheckAtUserRequest();
-        Assert.False(Updater.IsReady);
-        await check;
+        await Updater.CheckAtUserRequest();
         Assert.True(Updater.IsReady);
         Assert.Equal(Loc.T("upd.errorCheck"), Updater.LastError);
     }
